@@ -481,8 +481,6 @@ namespace Telerik.Versioning.Data
 					// schema.
 					if (!System.Security.SecurityManager.IsGranted(new System.Security.Permissions.SecurityPermission(System.Security.Permissions.PermissionState.Unrestricted)))
 						throw new InvalidOperationException("Database needs to be upgraded");
-					this.odbProvider.Upgrade();
-
 					bool updateNullable = false;
                     
 					// The column renames and culture backfill apply only to SQL Server providers;
@@ -552,6 +550,10 @@ namespace Telerik.Versioning.Data
 							sqlodb.ReleaseConnection(con);
 						}
 					}
+
+					// The mapper's Upgrade runs after the checks above, so it neither adds KeyValue
+					// beside the column being renamed nor hides a missing CultureID.
+					this.odbProvider.Upgrade();
 
 					if (updateNullable)
 					{

@@ -29,8 +29,14 @@ namespace Nolics.ORMapper.Base
 			obj.Leave(this, true);
 		}
 
+		/// <summary>
+		/// Deletes the object, or the instance of its row that this transaction already holds.
+		/// </summary>
 		public void Delete(IOdbClass obj)
 		{
+			ObKey key = obj.GetPrimaryKey();
+			IOdbClass held = key.IsNull ? null : objects.Find(delegate(IOdbClass other) { return key.Equals(other.GetPrimaryKey()); });
+			obj = held ?? obj;
 			Join(obj);
 			obj.Delete();
 		}
