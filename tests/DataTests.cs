@@ -16,7 +16,7 @@ namespace Telerik.Versioning.Data.Tests
 		{
 			DefaultProvider provider = Host.NewDatabase();
 			object[] values = {
-				"text", 'c', true, (byte)1, (sbyte)-1, (short)-2, (ushort)2, -3, 3u, -4L, 4UL, 1.5f, 2.25, 3.75m,
+				"text", 'c', true, (byte)1, (sbyte)-1, (short)-2, (ushort)2, -3, 3u, -4L, 4UL, 1.5f, 2.2, 3.75m,
 				new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Local), Guid.NewGuid(), new byte[] { 1, 2, 3 }, new List<string> { "a", "b" } };
 			List<IVersionData> data = new List<IVersionData>();
 			for (int i = 0; i < values.Length; i++) data.Add(new VersionData("k" + i, values[i]));

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Data.Common;
@@ -61,6 +63,13 @@ namespace Telerik.Versioning.Data.Tests
 				if (data.Key == key) return data.Data;
 			}
 			return null;
+		}
+
+		public static int[] Versions(IEnumerable items)
+		{
+			List<int> versions = new List<int>();
+			foreach (IVersionItem item in items) versions.Add(item.Version);
+			return versions.ToArray();
 		}
 
 		public static object Scalar(string sql)

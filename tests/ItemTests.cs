@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Nolics.ORMapper.Base;
@@ -10,13 +9,6 @@ namespace Telerik.Versioning.Data.Tests
 {
 	public class ItemTests
 	{
-		private static int[] Versions(IList items)
-		{
-			List<int> versions = new List<int>();
-			foreach (IVersionItem item in items) versions.Add(item.Version);
-			return versions.ToArray();
-		}
-
 		private static Guid Item(DefaultProvider provider, int englishVersions, int germanVersions)
 		{
 			Guid id = Guid.NewGuid();
@@ -111,13 +103,13 @@ namespace Telerik.Versioning.Data.Tests
 		{
 			DefaultProvider provider = Host.NewDatabase();
 			Guid id = Item(provider, 3, 1);
-			Assert.Equal(new[] { 3, 2, 1, 1 }, Versions(provider.GetItems(id)));
-			Assert.Equal(new[] { 3, 2, 1 }, Versions(provider.GetItems(id, Host.English)));
-			Assert.Equal(new[] { 3, 2 }, Versions(provider.GetItems(id, Host.English, 2)));
+			Assert.Equal(new[] { 3, 2, 1, 1 }, Host.Versions(provider.GetItems(id)));
+			Assert.Equal(new[] { 3, 2, 1 }, Host.Versions(provider.GetItems(id, Host.English)));
+			Assert.Equal(new[] { 3, 2 }, Host.Versions(provider.GetItems(id, Host.English, 2)));
 			int count = 0;
-			Assert.Equal(new[] { 2 }, Versions(provider.GetItems(id, Host.English, 1, 1, ref count)));
+			Assert.Equal(new[] { 2 }, Host.Versions(provider.GetItems(id, Host.English, 1, 1, ref count)));
 			Assert.Equal(3, count);
-			Assert.Equal(new[] { 2, 1 }, Versions(provider.GetItems(id, Host.English, 1, 0, ref count)));
+			Assert.Equal(new[] { 2, 1 }, Host.Versions(provider.GetItems(id, Host.English, 1, 0, ref count)));
 			Assert.Empty(provider.GetItems(id, Host.English, 5, 2, ref count));
 			Assert.Equal(3, count);
 		}
@@ -185,7 +177,7 @@ namespace Telerik.Versioning.Data.Tests
 			DefaultProvider provider = Host.NewDatabase();
 			Guid id = Item(provider, 4, 0);
 			provider.RollbackItem(id, Host.English, 2);
-			Assert.Equal(new[] { 2, 1 }, Versions(provider.GetItems(id, Host.English)));
+			Assert.Equal(new[] { 2, 1 }, Host.Versions(provider.GetItems(id, Host.English)));
 		}
 
 		[Fact]
@@ -204,7 +196,7 @@ namespace Telerik.Versioning.Data.Tests
 			DefaultProvider provider = Host.NewDatabase();
 			Guid id = Item(provider, 3, 0);
 			provider.DeleteItem(id, Host.English, 2);
-			Assert.Equal(new[] { 1 }, Versions(provider.GetItems(id)));
+			Assert.Equal(new[] { 1 }, Host.Versions(provider.GetItems(id)));
 			Assert.Equal(1L, Convert.ToInt64(Host.Scalar("SELECT COUNT(*) FROM [sf_VrsTxtData]")));
 			provider.DeleteItem(provider.GetItem(id, Host.English));
 			Assert.Empty(provider.GetItems(id));

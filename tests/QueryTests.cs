@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using Nolics.ORMapper.Base;
 using Nolics.ORMapper.Base.Designer;
@@ -9,13 +8,6 @@ namespace Telerik.Versioning.Data.Tests
 {
 	public class QueryTests
 	{
-		private static int[] Versions(IEnumerable<VersionItem> items)
-		{
-			List<int> versions = new List<int>();
-			foreach (VersionItem item in items) versions.Add(item.Version);
-			return versions.ToArray();
-		}
-
 		[Fact]
 		public void QueriesFindTheLastOrAllMatchingVersions()
 		{
@@ -26,8 +18,8 @@ namespace Telerik.Versioning.Data.Tests
 			provider.CreateItem(id, Host.German, null, true);
 			int english = Host.English.LCID;
 
-			Assert.Equal(new[] { 2 }, Versions(LastVersion.GetResults("/tests", null, id, english)));
-			Assert.Equal(new[] { 2, 1 }, Versions(VersionItems.GetResults("/tests", "tester", id, english)));
+			Assert.Equal(new[] { 2 }, Host.Versions(LastVersion.GetResults("/tests", null, id, english)));
+			Assert.Equal(new[] { 2, 1 }, Host.Versions(VersionItems.GetResults("/tests", "tester", id, english)));
 			Assert.Empty(VersionItems.GetResults("/tests", "nobody", id, english));
 			Assert.Empty(VersionItems.GetResults("/other", null, id, english));
 
@@ -36,12 +28,12 @@ namespace Telerik.Versioning.Data.Tests
 			all.Provider = data;
 			all.ID = id;
 			all.LoadAll();
-			Assert.Equal(new[] { 2, 1, 1 }, Versions(all));
+			Assert.Equal(new[] { 2, 1, 1 }, Host.Versions(all));
 			LastVersion last = new LastVersion();
 			last.Provider = data;
 			last.ID = id;
 			last.LoadAll();
-			Assert.Equal(new[] { 2 }, Versions(last));
+			Assert.Equal(new[] { 2 }, Host.Versions(last));
 		}
 
 		[Fact]

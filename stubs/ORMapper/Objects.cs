@@ -101,12 +101,12 @@ namespace Nolics.ORMapper.Base
 			isNull = true;
 		}
 
-		public OdbDataProvider Provider
+		internal OdbDataProvider Provider
 		{
 			get { return provider; }
 		}
 
-		public bool IsNull
+		internal bool IsNull
 		{
 			get { return isNull; }
 		}

@@ -213,10 +213,6 @@ namespace Nolics.ORMapper.Base.Designer
 	/// </summary>
 	public class QueryToolBoxItem : ToolboxItem
 	{
-		public QueryToolBoxItem()
-		{
-		}
-
 		public QueryToolBoxItem(Type toolType)
 			: base(toolType)
 		{
