@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using Nolics.ORMapper.Base;
 using Nolics.ORMapper.Base.Designer;
 using Xunit;
