@@ -501,6 +501,7 @@ namespace Telerik.Versioning.Data
 								con.BeginTransaction();
 								try
 								{
+									cmd.Dispose();
 									cmd = con.CreateCommand();
 									cmd.CommandText = "sp_rename 'sf_VrsTxtData.[Key]', 'KeyValue'";
 									cmd.ExecuteNonQuery();
@@ -522,6 +523,7 @@ namespace Telerik.Versioning.Data
 								con.BeginTransaction();
 								try
 								{
+									cmd.Dispose();
 									cmd = con.CreateCommand();
 									cmd.CommandText = "sp_rename 'sf_VrsBinData.[Key]', 'KeyValue'";
 									cmd.ExecuteNonQuery();

@@ -517,7 +517,6 @@ namespace Telerik.Versioning.Data
 			serInfo.SetValue("DataImpl", this, _fld__DataImpl, _org__DataImpl, typeof(string));
 			serInfo.SetValue("HasDynamicLinks", this, BooleanValueAttribute.SaveAsBool(_fld__HasDynamicLinks), BooleanValueAttribute.SaveAsBool(_org__HasDynamicLinks), typeof(bool));
 			serInfo.SetValue("TypeCode", this, (int)_fld__TypeCode, (int)_org__TypeCode, typeof(int));
-			serInfo.SetValue("TypeCode", this, _fld__TypeCode, _org__TypeCode, typeof(int));
 		}
 
 		public virtual void Create(Transaction tran, OdbDataProvider provider, ObDataCache cache)

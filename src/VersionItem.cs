@@ -49,7 +49,7 @@ namespace Telerik.Versioning.Data
             {
                 if (this.LockedLnk == null)
                 {
-                    return false;
+                    return this.locked ?? false;
                 }
 
                 if (!this.locked.HasValue)
@@ -428,6 +428,10 @@ namespace Telerik.Versioning.Data
                                             itemData1.Data = stream.ToArray();
                                             itemData1.Serialized = true;
                                         }
+                                    }
+                                    else
+                                    {
+                                        serializePermission.Demand();
                                     }
                                 }
                                 else

@@ -28,7 +28,9 @@ namespace Telerik.Versioning.Data.Tests
 			Assert.True(first.Locked);
 			Assert.Equal(2, provider.CreateItem(id, Host.English, null, true).Version);
 			Assert.Equal(1, provider.CreateItem(id, Host.German, null, true).Version);
-			Assert.Equal(CultureInfo.InvariantCulture, provider.CreateItem(Guid.NewGuid()).Culture);
+			IVersionItem waiting = provider.CreateItem(Guid.NewGuid());
+			Assert.Equal(CultureInfo.InvariantCulture, waiting.Culture);
+			Assert.True(waiting.Locked);
 
 			VersionItem stored = (VersionItem)provider.GetItem(id, Host.English, 1);
 			Assert.Equal("One", Host.ValueOf(stored, "title"));
