@@ -8,7 +8,6 @@ using System.Globalization;
 using System.IO;
 using System.Security.Principal;
 using System.Threading;
-using Telerik.Versioning.Data;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
