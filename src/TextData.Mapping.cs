@@ -448,7 +448,7 @@ namespace Telerik.Versioning.Data
 				|| _fld__Key == null)
 				return new PrimaryKey(nn_provider, DBNull.Value);
 
-			return new PrimaryKey(nn_provider, _fld__Application, _fld__ItemID, _fld__CultureID, _fld__Version, _fld__Key); ;
+			return new PrimaryKey(nn_provider, _fld__Application, _fld__ItemID, _fld__CultureID, _fld__Version, _fld__Key);
 		}
 
 		IOdbView IOdbView.LoadDSData(OdbSerializationLoad serInfo)
@@ -560,14 +560,11 @@ namespace Telerik.Versioning.Data
 			// Both limits match the 50-character column lengths; null values skip the check.
 			if (Application != null && Application.Length > 50)
 			{
-				throw new LengthException("Application", (uint)50);
+				throw new LengthException("Application", 50);
 			}
 			if (Key != null && Key.Length > 50)
 			{
-				throw new LengthException("Key", (uint)50);
-			}
-			{
-				string datai =  DataImpl;
+				throw new LengthException("Key", 50);
 			}
 		}
 
@@ -638,7 +635,7 @@ namespace Telerik.Versioning.Data
 						|| _fld__Version == 0)
 						return new FK__Parent(((IOdbView)this).Provider, DBNull.Value);
 
-					return new FK__Parent(((IOdbView)this).Provider, _fld__Application, _fld__ItemID, _fld__CultureID, _fld__Version); ;
+					return new FK__Parent(((IOdbView)this).Provider, _fld__Application, _fld__ItemID, _fld__CultureID, _fld__Version);
 				default:
 					return null;
 			} // switch
@@ -655,7 +652,7 @@ namespace Telerik.Versioning.Data
 					|| _fld__Version == 0)
 					return new FK__Parent(((IOdbView)this).Provider, DBNull.Value);
 
-				return new FK__Parent(((IOdbView)this).Provider, _fld__Application, _fld__ItemID, _fld__CultureID, _fld__Version); ;
+				return new FK__Parent(((IOdbView)this).Provider, _fld__Application, _fld__ItemID, _fld__CultureID, _fld__Version);
 			}
 			return null;
 		}
