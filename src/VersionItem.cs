@@ -80,15 +80,15 @@ namespace Telerik.Versioning.Data
 
                     int index = -1;
 
-			        foreach(TextData i__ in TextData_static)
+			        foreach(TextData textData in TextData_static)
 			        {
                         object dataValue;
-                        string dataStr = i__.Data as string;
+                        string dataStr = textData.Data as string;
                         
-                        switch (i__.TypeCode)
+                        switch (textData.TypeCode)
                         {
                             case TypeCode.String:
-                                dataValue = dataStr as string;
+                                dataValue = dataStr;
                                 break;
                             case TypeCode.Char:
                                 dataValue = Char.Parse(dataStr);
@@ -140,22 +140,22 @@ namespace Telerik.Versioning.Data
                                 dataValue = new Guid(dataStr);
                                 break;
                             default:
-                                throw new ArgumentException(string.Format(Messages.UnsupportedTypeCode, i__.TypeCode.ToString()));
+                                throw new ArgumentException(string.Format(Messages.UnsupportedTypeCode, textData.TypeCode.ToString()));
                         }
 
-                        this.data[++index] = new VersionData(i__.Key, dataValue, i__.HasDynamicLinks);
+                        this.data[++index] = new VersionData(textData.Key, dataValue, textData.HasDynamicLinks);
 			        }
 
-                    foreach (BinaryData i__ in BinaryData_static)
+                    foreach (BinaryData binaryData in BinaryData_static)
                     {
                         object binaryDataValue = null;
 
-                        if (i__.Serialized)
+                        if (binaryData.Serialized)
                         {
                             SecurityPermission serializePermission = new SecurityPermission(SecurityPermissionFlag.SerializationFormatter);
                             if (SecurityManager.IsGranted(serializePermission))
                             {
-                                using (System.IO.Stream stream = new System.IO.MemoryStream((Byte[])(i__.Data)))
+                                using (System.IO.Stream stream = new System.IO.MemoryStream((Byte[])(binaryData.Data)))
                                 {
                                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                                     binaryDataValue = formatter.Deserialize(stream);
@@ -164,10 +164,10 @@ namespace Telerik.Versioning.Data
                         }
                         else
                         {
-                            binaryDataValue = i__.Data;
+                            binaryDataValue = binaryData.Data;
                         }
 
-                        this.data[++index] = new VersionData(i__.Key, binaryDataValue);
+                        this.data[++index] = new VersionData(binaryData.Key, binaryDataValue);
                     }
                 }
 
@@ -194,15 +194,15 @@ namespace Telerik.Versioning.Data
 
                     int index = -1;
 
-			        foreach(TextData i__ in TextData_static)
+			        foreach(TextData textData in TextData_static)
 			        {
                         object dataValue;
-                        string dataStr = i__.Data as string;
+                        string dataStr = textData.Data as string;
                         
-                        switch (i__.TypeCode)
+                        switch (textData.TypeCode)
                         {
                             case TypeCode.String:
-                                dataValue = dataStr as string;
+                                dataValue = dataStr;
                                 break;
                             case TypeCode.Char:
                                 dataValue = Char.Parse(dataStr);
@@ -254,10 +254,10 @@ namespace Telerik.Versioning.Data
                                 dataValue = new Guid(dataStr);
                                 break;
                             default:
-                                throw new ArgumentException(string.Format(Messages.UnsupportedTypeCode, i__.TypeCode.ToString()));
+                                throw new ArgumentException(string.Format(Messages.UnsupportedTypeCode, textData.TypeCode.ToString()));
                         }
 
-                        this.nonBinaryData[++index] = new VersionData(i__.Key, dataValue, i__.HasDynamicLinks);
+                        this.nonBinaryData[++index] = new VersionData(textData.Key, dataValue, textData.HasDynamicLinks);
 			        }
                 }
 
@@ -279,18 +279,18 @@ namespace Telerik.Versioning.Data
             Transaction tran = ((IOdbClass)this).CurrentTransaction;
 			if(this.TextData.Count > 0)
 			{
-				List<TextData> dpc = new List<TextData>(TextData_static);
-				foreach(TextData i__ in dpc)
+				List<TextData> rows = new List<TextData>(TextData_static);
+				foreach(TextData row in rows)
 				{
-					tran.Delete(i__);
+					tran.Delete(row);
 				}
 			}
 			if(this.BinaryData.Count > 0)
 			{
-				List<BinaryData> dpc = new List<BinaryData>(BinaryData_static);
-				foreach(BinaryData i__ in dpc)
+				List<BinaryData> rows = new List<BinaryData>(BinaryData_static);
+				foreach(BinaryData row in rows)
 				{
-					tran.Delete(i__);
+					tran.Delete(row);
 				}
 			}
 
@@ -359,7 +359,7 @@ namespace Telerik.Versioning.Data
                     if (item.Data is Byte[])
                     {
                         BinaryData itemData = this.GetBinaryKey(item.Key);
-                        itemData.Data = (Byte[])(item.Data);
+                        itemData.Data = item.Data;
                     }
                     else if (item.Data == null)
                     {
@@ -399,8 +399,8 @@ namespace Telerik.Versioning.Data
                             case TypeCode.DateTime:
                                 itemData = this.GetTextKey(item.Key);
                                 DateTime dt = ((DateTime)item.Data).ToUniversalTime();
-                                // Date minimum value to support data accelerator time value database column
-                                if (dt.Year < 1753)
+                                // Date minimum value to support SQL Server datetime database column
+                                if (dt.Year < SqlDateTime.MinValue.Value.Year)
                                 {
                                     dt = DateTime.MinValue;
                                 }
@@ -424,9 +424,9 @@ namespace Telerik.Versioning.Data
                                             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                                             formatter.Serialize(stream, item.Data);
 
-                                            BinaryData itemData1 = this.GetBinaryKey(item.Key);
-                                            itemData1.Data = stream.ToArray();
-                                            itemData1.Serialized = true;
+                                            BinaryData binaryData = this.GetBinaryKey(item.Key);
+                                            binaryData.Data = stream.ToArray();
+                                            binaryData.Serialized = true;
                                         }
                                     }
                                     else
@@ -475,56 +475,56 @@ namespace Telerik.Versioning.Data
 
         private TextData GetTextKey(string key)
         {
-            TextData rs = null;
+            TextData textData = null;
           
-            IOdbClass o = this;
-            Transaction tran = o.CurrentTransaction;
+            IOdbClass odbObj = this;
+            Transaction tran = odbObj.CurrentTransaction;
 
             for (int i = 0; i < this.TextData.Count; i++)
             {
                 if (TextData_static[i].Key == key)
                 {
-                    rs = TextData_static[i];
-                    tran.Join(rs);
+                    textData = TextData_static[i];
+                    tran.Join(textData);
                 }
             }
 
-            if (rs == null)
+            if (textData == null)
             {
-                rs = new TextData();
-                rs.Parent = this;
-                rs.Key = key;
-                tran.Create(rs, ((IOdbView)o).Provider);
+                textData = new TextData();
+                textData.Parent = this;
+                textData.Key = key;
+                tran.Create(textData, ((IOdbView)odbObj).Provider);
             }
             
-            return rs;
+            return textData;
         }
 
         private BinaryData GetBinaryKey(string key)
         {
-            BinaryData rs = null;
+            BinaryData binaryData = null;
 
-            IOdbClass o = this;
-            Transaction tran = o.CurrentTransaction;
+            IOdbClass odbObj = this;
+            Transaction tran = odbObj.CurrentTransaction;
 
             for (int i = 0; i < this.BinaryData.Count; i++)
             {
                 if (BinaryData_static[i].Key == key)
                 {
-                    rs = BinaryData_static[i];
-                    tran.Join(rs);
+                    binaryData = BinaryData_static[i];
+                    tran.Join(binaryData);
                 }
             }
 
-            if (rs == null)
+            if (binaryData == null)
             {
-                rs = new BinaryData();
-                rs.Parent = this;
-                rs.Key = key;
-                tran.Create(rs, ((IOdbView)o).Provider);
+                binaryData = new BinaryData();
+                binaryData.Parent = this;
+                binaryData.Key = key;
+                tran.Create(binaryData, ((IOdbView)odbObj).Provider);
             }
 
-            return rs;
+            return binaryData;
         }
 
         #endregion Private
@@ -879,7 +879,7 @@ namespace Telerik.Versioning.Data
 		/// <summary>
 		/// Get serialized load data.
 		/// </summary>
-		/// <param name="serInfo">Seriialization information.</param>
+		/// <param name="serInfo">Serialization information.</param>
 		protected virtual void nn_LoadDSData(OdbSerializationLoad serInfo)
 		{
 			_fld__Application = (string)serInfo.GetValue("Application", false);
