@@ -70,9 +70,7 @@ namespace Telerik.Versioning.Data
 		#region IVersioningProvider
 		public override IVersionItem CreateItem(Guid id)
 		{
-			CultureInfo culture = null ;
-			IVersionData[] data = null ;
-			return CreateItem(id, culture, data) ;
+			return CreateItem(id, null, null) ;
 		}
 
 		public override IVersionItem CreateItem(Guid id, CultureInfo culture, IVersionData[] data)
@@ -326,13 +324,13 @@ namespace Telerik.Versioning.Data
 		public override IVersionItem GetItem(Guid id, CultureInfo culture, int version)
 		{
 			if(culture == null) culture = CultureInfo.InvariantCulture ;
-			VersionItem i = new VersionItem() ;
-			i.Application = this.app ;
-			i.ID = id ;
-			i.CultureID = culture.LCID ;
-			i.Version = version ;
-			i = (VersionItem)OdbClass.LoadByPrimaryKey(i, this.odbProvider, ObDataCache.Current) ;
-			return i ;
+			VersionItem item = new VersionItem() ;
+			item.Application = this.app ;
+			item.ID = id ;
+			item.CultureID = culture.LCID ;
+			item.Version = version ;
+			item = (VersionItem)OdbClass.LoadByPrimaryKey(item, this.odbProvider, ObDataCache.Current) ;
+			return item ;
 		}
 
 
